@@ -290,7 +290,7 @@ namespace mbedRPC.Test
         private void mbedRCPTest_Load(object sender, EventArgs e)
         {
             // URL of the mbed web server
-            String mbedURL = "http://192.168.2.104";
+            String mbedURL = Properties.Settings.Default.mbedURL;
 
             Debug.Print("mbed RPC Hello World");
             // create RPC interface to mbed

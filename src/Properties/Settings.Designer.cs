@@ -12,5 +12,14 @@ namespace mbedRPC.Test.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8080")]
+        public string mbedURL {
+            get {
+                return ((string)(this["mbedURL"]));
+            }
+        }
     }
 }
