@@ -410,7 +410,9 @@ namespace mbedRPC.Test
         private void btnAnalog_Click(object sender, EventArgs e)
         {
             // Writes a 0.75 fraction of full scale and reads both channels back; the results are
-            // discarded.
+            // discarded. Nothing is sent while the analog objects are null, as after a failed
+            // load.
+            if (analogOut == null || analogIn == null) return;
             analogOut.write((float)0.75);
             double voltOut = analogOut.read();
             double voltIn = analogIn.read();
@@ -423,6 +425,7 @@ namespace mbedRPC.Test
             // The slider's default 0 to 10 range becomes a 0.0 to 1.0 fraction, e.g. position 7
             // gives 0.7.
             float voltage = value / (float)10.0;
+            if (analogOut == null || analogIn == null) return;
             analogOut.write(voltage);
 
             // The input reading is scaled by 3.3 to volts, e.g. 0.5 gives 1.650, shown with three
@@ -470,8 +473,10 @@ namespace mbedRPC.Test
         private void btnReset_Click(object sender, EventArgs e)
         {
             // Setting IsAlive to true is the reset request; mbedHTTP is dereferenced without a
-            // null check.
+            // null check. A board that was unreachable at load gets its mbed and interface
+            // objects now.
             mbedHTTP.IsAlive = true;
+            if (mbed == null) mbedRCPTest_Load(sender, e);
         }
 
 

@@ -76,6 +76,8 @@ namespace mbedRPC.Test.Tests
             open();
             Assert.Contains("not reachable", answer());
             control<CheckBox>("checkBoxLED1").Checked = true;
+            control<Button>("btnAnalog").PerformClick();
+            control<TrackBar>("trackBarAnalogOut").Value = 7;
         }
 
         [Fact]
@@ -150,6 +152,16 @@ namespace mbedRPC.Test.Tests
             tick();
             Assert.False(reset.Enabled);
             Assert.EndsWith("is alive", answer());
+
+            form.Dispose();
+            board.Stop();
+            open();
+            tick();
+            board = new Board(url + "/");
+            board.Start();
+            control<Button>("btnReset").PerformClick();
+            control<CheckBox>("checkBoxLED1").Checked = true;
+            Assert.Equal(1.0, board.Pin("LED1"));
         }
 
         [Fact]
