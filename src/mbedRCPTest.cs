@@ -441,9 +441,9 @@ namespace mbedRPC.Test
             {
                 // Float steps accumulate rounding, so the exact number of ramp steps depends on
                 // how 0.1 sums.
-                for (float f = 0.0f; f < 0.6f; f += 0.1f) pwmOut.write((double)f);
+                for (float f = 0.0f; f < 0.6f; f += 0.1f) pwmOut.write(f);
                 // Ramps down from 0.7 and writes 0.0 afterwards so LED4 always ends dark.
-                for (float f = 0.7f; f >= 0.0; f -= 0.1f) pwmOut.write((double)f);
+                for (float f = 0.7f; f >= 0.0; f -= 0.1f) pwmOut.write(f);
                 pwmOut.write(0.0);
             }
             catch (NullReferenceException nullRefExc)
