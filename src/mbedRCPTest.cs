@@ -337,11 +337,9 @@ namespace mbedRPC.Test
         /// </summary>
         private void flash(int n)
         {
-            int nFlashes = n;
-
             try
             {
-                for (int i = 0; i < nFlashes; i++)
+                for (int i = 0; i < n; i++)
                 {
                     led2.write(1);
                     led3.write(0);
